@@ -10,51 +10,6 @@ using UnityEngine;
 
 namespace FasterTransitions
 {
-    [BepInPlugin(Guid, Name, Version)]
-    public class Plugin : BaseUnityPlugin
-    {
-        public const string Guid = "stickfight.fastertransitions";
-        public const string Name = "Faster Transitions";
-        public const string Version = "1.0.0";
-
-        internal static ManualLogSource Log;
-        // The slowdown left on after the last kill, and the pauses waiting out the map coming down and the new one going up.
-        internal static ConfigEntry<float> SpeedSetting;
-
-        void Awake()
-        {
-            Log = Logger;
-            SpeedSetting = Config.Bind("Transitions", "Speed", 1.5f,
-                new ConfigDescription(
-                    "How fast the end of a round goes: the slow motion after the last kill, and the old map leaving / the new one arriving. 1 = the game's normal speed.",
-                    new AcceptableValueRange<float>(1f, 3f)));
-
-            Harmony harmony = new Harmony(Guid);
-            harmony.PatchAll(typeof(Plugin).Assembly);
-            Logger.LogInfo(Name + " " + Version + " loaded.");
-        }
-    }
-
-    internal static class Speed
-    {
-        // Online the host's game drives the clock, so it runs at normal speed.
-        public static float Current
-        {
-            // Rounds mode also runs at normal speed. The setting is clamped again here in case the
-            // file holds a value outside 1 to 3.
-            get { return MatchmakingHandler.IsNetworkMatch || SFQoL.Compat.Rounds ? 1f : Mathf.Clamp(Plugin.SpeedSetting.Value, 1f, 3f); }
-        }
-
-        /// <summary>
-        /// With speed 1.5, a 3 second wait becomes 2 seconds.
-        /// </summary>
-        public static float Wait(float seconds) { return seconds / Current; }
-        /// <summary>
-        /// With speed 1.5, a rate of 2 becomes 3.
-        /// </summary>
-        public static float Rate(float rate) { return rate * Current; }
-    }
-
     // The coroutines between two maps. Each realtime wait in them has its length divided by Speed, and each rate scaled by the unscaled frame time is multiplied by it.
     [HarmonyPatch]
     static class CoroutinePatch
