@@ -19,6 +19,7 @@ Console.WriteLine("Settings: " + plugin.Config.ConfigFilePath);
 
 game.StartMatch();
 Console.WriteLine($"Match start: players move in {game.movePlayerTime:F3} s, the map slides in {game.mapAnimation.duration:F3} s then {game.mapAnimation.duration2:F3} s");
+Engine.RunUntil(() => false, 2f);
 
 GameObject map = null;
 Rigidbody[] links = null;

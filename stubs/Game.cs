@@ -126,8 +126,16 @@ public static class Levels
 {
     public static void Register()
     {
-        SceneManager.BuildSettings["Plain"] = () => new GameObject("Plain map").AddComponent<Rigidbody>();
+        SceneManager.BuildSettings["Plain"] = Plain;
         SceneManager.BuildSettings["Chain"] = Chain;
+    }
+
+    // No joints: a loose crate.
+    private static void Plain()
+    {
+        var crate = new GameObject("Crate");
+        crate.AddComponent<Rigidbody>();
+        crate.transform.SetParent(new GameObject("Plain map").transform);
     }
 
     // Built away from where maps land, and turned: three links hanging from a free joint.

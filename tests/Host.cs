@@ -43,12 +43,13 @@ static class Host
         GameObject leaving = Game.currentMap;
         float start = Time.realtimeSinceStartup;
         Game.StartCoroutine(Then(Game.NextRound(scene), () => over = true));
-        while (!over)
+        bool ended = Engine.RunUntil(() =>
         {
-            Engine.Step();
             float height = Game.currentMap.transform.position.y;
             if (!called && Game.currentMap != leaving && height > -20f && height < -1f) { halfway?.Invoke(Game.currentMap); called = true; }
-        }
+            return over;
+        }, 30f);
+        Assert.True(ended, "The round did not end.");
         float took = Time.realtimeSinceStartup - start;
         Engine.RunUntil(() => false, 2f);
         return took;

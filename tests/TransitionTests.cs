@@ -1,5 +1,6 @@
 using FasterTransitions;
 using StickRounds;
+using UnityEngine;
 using Xunit;
 
 public class TransitionTests
@@ -25,14 +26,17 @@ public class TransitionTests
         var game = Host.Game;
         float move = game.movePlayerTime, slide = game.mapAnimation.duration, settle = game.mapAnimation.duration2;
 
-        Plugin.SpeedSetting.Value = 2f;
-        game.StartMatch();
-        game.StartMatch();
-        Assert.Equal(new[] { move / 2f, slide / 2f, settle / 2f }, new[] { game.movePlayerTime, game.mapAnimation.duration, game.mapAnimation.duration2 });
+        float[] Start(float speed)
+        {
+            Plugin.SpeedSetting.Value = speed;
+            game.StartMatch();
+            Engine.RunUntil(() => false, 2f);
+            return new[] { game.movePlayerTime, game.mapAnimation.duration, game.mapAnimation.duration2 };
+        }
 
-        Plugin.SpeedSetting.Value = 2.5f;
-        game.StartMatch();
-        Assert.Equal(new[] { move / 2.5f, slide / 2.5f, settle / 2.5f }, new[] { game.movePlayerTime, game.mapAnimation.duration, game.mapAnimation.duration2 });
+        Assert.Equal(new[] { move / 2f, slide / 2f, settle / 2f }, Start(2f));
+        Assert.Equal(Start(2f), Start(2f));
+        Assert.Equal(new[] { move / 2.5f, slide / 2.5f, settle / 2.5f }, Start(2.5f));
     }
 
     [Fact]
