@@ -1,6 +1,7 @@
 using System.Linq;
 using FasterTransitions;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class ChainTests
@@ -63,5 +64,11 @@ public class ChainTests
 
         Host.Round("Plain", map => map.GetComponentsInChildren<Rigidbody>(true)[0].velocity = new Vector3(6f, 0f, 0f));
         Assert.Equal(new Vector3(6f, 0f, 0f), Host.Game.currentMap.GetComponentsInChildren<Rigidbody>(true)[0].velocity);
+
+        // A map loaded with no travel gets its limits back shortly after the five-second hold.
+        var loose = SceneManager.LoadScene("Chain", LoadSceneMode.Additive).GetRootGameObjects()[0];
+        Engine.RunUntil(() => false, 7f);
+        Assert.Equal(new[] { 401f, 402f, 403f }, loose.GetComponentsInChildren<Joint>(true).Select(j => j.breakForce));
+        Object.Destroy(loose);
     }
 }

@@ -112,7 +112,7 @@ namespace FasterTransitions
             while (Time.realtimeSinceStartup < give
                 && bodies.Exists(b => b != null && !b.isKinematic))
             { Still(bodies); yield return new WaitForFixedUpdate(); }
-            yield return new WaitForSecondsRealtime(Damp);
+            yield return new WaitForSecondsRealtime(DampFor);
             Restore(joints);
         }
 
