@@ -4,11 +4,9 @@
  * Chains.OnSceneLoaded, and applies every Harmony patch in the assembly.
  */
 using BepInEx;
-using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
-using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace FasterTransitions

@@ -6,13 +6,8 @@
  */
 using System;
 using System.Collections.Generic;
-using BepInEx;
-using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using HarmonyLib;
-using InControl;
-using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace SFQoL
 {
