@@ -27,7 +27,7 @@ namespace FasterTransitions
         /// Measured in game time (Time.time), so it stretches or shrinks with the time scale.
         /// </summary>
         private const float DampFor = 1.5f;
-        private const float Damp = 20f;
+        private const float DampDrag = 20f;
 
         /// <summary>
         /// Pose per body relative to its scene root, written once by Note and never overwritten, so
@@ -108,8 +108,8 @@ namespace FasterTransitions
         {
             // Zeroes velocities every physics step while any listed body is still dynamic; the
             // loop ends when all are kinematic or gone, or after five real seconds.
-            float give = Time.realtimeSinceStartup + 5f;
-            while (Time.realtimeSinceStartup < give
+            float giveUpAt = Time.realtimeSinceStartup + 5f;
+            while (Time.realtimeSinceStartup < giveUpAt
                 && bodies.Exists(b => b != null && !b.isKinematic))
             { Still(bodies); yield return new WaitForFixedUpdate(); }
             yield return new WaitForSecondsRealtime(DampFor);
@@ -168,8 +168,8 @@ namespace FasterTransitions
 
             // Holds the bodies still until the travel coroutine reports landing, the map is
             // destroyed, or thirty real seconds pass.
-            float give = Time.realtimeSinceStartup + 30f;
-            while (map != null && !landed() && Time.realtimeSinceStartup < give)
+            float giveUpAt = Time.realtimeSinceStartup + 30f;
+            while (map != null && !landed() && Time.realtimeSinceStartup < giveUpAt)
             { Still(bodies); yield return new WaitForFixedUpdate(); }
             // If the map was destroyed its joints are now null keys, which the cleanup in the next
             // OnSceneLoaded removes.
@@ -196,7 +196,7 @@ namespace FasterTransitions
             var angular = new float[bodies.Count];
             for (int i = 0; i < bodies.Count; i++)
                 if (bodies[i] != null) { drag[i] = bodies[i].drag; angular[i] = bodies[i].angularDrag;
-                    bodies[i].drag = Damp; bodies[i].angularDrag = Damp; }
+                    bodies[i].drag = DampDrag; bodies[i].angularDrag = DampDrag; }
 
             Still(bodies);
             // Example: at a time scale of 0.5, the 1.5 seconds of damping last three real seconds.
