@@ -56,12 +56,12 @@ namespace SFQoL
         {
             var o = Orphans(config);
             if (o == null || o.Count == 0) return;
-            var mine = new List<ConfigDefinition>();
+            var drop = new List<ConfigDefinition>();
             // Example: with keep = {"Transitions"}, an orphan in section "Old" is removed and one
             // in "Transitions" stays.
-            foreach (var d in o.Keys) if (Array.IndexOf(keep, d.Section) < 0) mine.Add(d);
-            if (mine.Count == 0) return;
-            foreach (var d in mine) o.Remove(d);
+            foreach (var d in o.Keys) if (Array.IndexOf(keep, d.Section) < 0) drop.Add(d);
+            if (drop.Count == 0) return;
+            foreach (var d in drop) o.Remove(d);
             config.Save();
         }
     }
